@@ -1,0 +1,1 @@
+Placeholder message pack of the installer payload (Korean).

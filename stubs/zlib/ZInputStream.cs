@@ -1,0 +1,48 @@
+// Stand-in for the zlib.NET library: only the members that the installer calls. The zlib data
+// is inflated by System.IO.Compression.DeflateStream.
+using System.IO;
+using System.IO.Compression;
+
+namespace zlib
+{
+    /// <summary>
+    /// Reads the zlib data of source as its inflated bytes; TotalOut is their whole length.
+    /// </summary>
+    public class ZInputStream : BinaryReader
+    {
+        private readonly Stream source;
+
+        public ZInputStream(Stream source, int level) : base(Inflate(source))
+        {
+            this.source = source;
+        }
+
+        public long TotalOut
+        {
+            get { return BaseStream.Length; }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                source.Close();
+            }
+            base.Dispose(disposing);
+        }
+
+        // Skips the 2-byte zlib header; the deflate data ends before the Adler-32 trailer.
+        private static Stream Inflate(Stream source)
+        {
+            source.ReadByte();
+            source.ReadByte();
+            MemoryStream inflated = new MemoryStream();
+            using (DeflateStream deflate = new DeflateStream(source, CompressionMode.Decompress, true))
+            {
+                deflate.CopyTo(inflated);
+            }
+            inflated.Position = 0;
+            return inflated;
+        }
+    }
+}
