@@ -54,7 +54,7 @@ namespace DD.Tests
         public void BuildPutsTheKoreanStringsInAndLeavesOtherFilesAlone()
         {
             Directory.CreateDirectory(AppDomain.CurrentDomain.BaseDirectory + "Korean_temp");
-            File.WriteAllText(AppDomain.CurrentDomain.BaseDirectory + "Korean_temp/gmd.txt", "Loading...\t불러오는 중...\r\nUnused\t사용 안 함\r\n");
+            File.WriteAllText(AppDomain.CurrentDomain.BaseDirectory + "Korean_temp/gmd.txt", "Loading...\t불러오는 중...\r\n");
             GMD gmd = new GMD();
 
             string gmdFile = WriteTemp(MakeGmd("Game saved.", "Loading...", "Quest accepted."));

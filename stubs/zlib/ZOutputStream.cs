@@ -31,7 +31,7 @@ namespace zlib
             compress = true;
             target.WriteByte(0x78);
             target.WriteByte(0x9C);
-            buffer = new DeflateStream(target, level == 0 ? CompressionLevel.NoCompression : CompressionLevel.Optimal, true);
+            buffer = new DeflateStream(target, CompressionLevel.Optimal, true);
         }
 
         public override void Write(byte[] data, int offset, int count)
