@@ -34,7 +34,7 @@ namespace DD_arc
             {
                 try
                 {
-                    bw.Write(name[i]);
+                    bw.Write(Encoding.UTF8.GetBytes(name)[i]);
                 }
                 catch (System.IndexOutOfRangeException)
                 {
@@ -53,7 +53,7 @@ namespace DD_arc
             {
                 try
                 {
-                    bw.Write(name[i]);
+                    bw.Write(Encoding.UTF8.GetBytes(name)[i]);
                 }
                 catch (System.IndexOutOfRangeException)
                 {

@@ -98,6 +98,8 @@ namespace DD_arc
             // The extracted tree under Korean_temp must follow the layout that line 124 builds.
             // Step 4 deletes this folder again.
             zip.ExtractToDirectory(inputDir, true);
+            zip.Dispose();
+            File.Delete(tmp);
             // The names in this list have no extension and are compared with each entry's file
             // name without extension. Contains is an ordinal, case-sensitive match.
             List<String> patchfiles = PatchFileList();
@@ -138,7 +140,7 @@ namespace DD_arc
                 // all read little-endian by BinaryReader. The table entries follow directly after.
                 UInt32 arcstring = file1_r.ReadUInt32();
                 UInt16 version = file1_r.ReadUInt16();
-                if (arcstring != 0x00435241 && version != 0x07)
+                if (arcstring != 0x00435241 || version != 0x07)
                 {
                     Console.WriteLine("It's not a dogma's arc file");
                     // The installer waits for Enter and then exits. Archives earlier in the list
@@ -246,8 +248,8 @@ namespace DD_arc
                             org_w.Write(file1_r.ReadBytes((int)entry.zsize));
                             org_w.Close();
                             //let's decompress it!
-                            ZInputStream org_zlib = new ZInputStream(new FileStream(org_filename, FileMode.Open, FileAccess.Read), zlibConst.Z_DEFAULT_COMPRESSION);
-                            arc_zlibs_new.Add(new MemoryStream(org_zlib.ReadBytes((int)org_zlib.TotalOut)));
+                            ZInputStream org_zlib = new ZInputStream(new FileStream(org_filename, FileMode.Open, FileAccess.Read));
+                            arc_zlibs_new.Add(new MemoryStream(org_zlib.ReadBytes(entry.size[0] | entry.size[1] << 8 | entry.size[2] << 16)));
                             org_zlib.Close();
                             // The reader must be closed before its temporary file can be deleted.
                             File.Delete(org_filename);

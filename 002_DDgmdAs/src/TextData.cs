@@ -45,7 +45,7 @@ namespace DD_gmdAs
                 } while (byteList.Last() != 0);
 
             }
-            catch (ArgumentOutOfRangeException) { }
+            catch (EndOfStreamException) { }
 
             byte[] tempbyte = byteList.ToArray();
 

@@ -6,20 +6,15 @@ using System.IO.Compression;
 namespace zlib
 {
     /// <summary>
-    /// Reads the zlib data of source as its inflated bytes; TotalOut is their whole length.
+    /// Reads the zlib data of source as its inflated bytes.
     /// </summary>
     public class ZInputStream : BinaryReader
     {
         private readonly Stream source;
 
-        public ZInputStream(Stream source, int level) : base(Inflate(source))
+        public ZInputStream(Stream source) : base(Inflate(source))
         {
             this.source = source;
-        }
-
-        public long TotalOut
-        {
-            get { return BaseStream.Length; }
         }
 
         protected override void Dispose(bool disposing)
