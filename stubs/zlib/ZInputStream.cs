@@ -6,24 +6,12 @@ using System.IO.Compression;
 namespace zlib
 {
     /// <summary>
-    /// Reads the zlib data of source as its inflated bytes.
+    /// Reads the zlib data of source as its inflated bytes. Source is read whole and closed here.
     /// </summary>
     public class ZInputStream : BinaryReader
     {
-        private readonly Stream source;
-
         public ZInputStream(Stream source) : base(Inflate(source))
         {
-            this.source = source;
-        }
-
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing)
-            {
-                source.Close();
-            }
-            base.Dispose(disposing);
         }
 
         // Skips the 2-byte zlib header; the deflate data ends before the Adler-32 trailer.
@@ -32,7 +20,7 @@ namespace zlib
             source.ReadByte();
             source.ReadByte();
             MemoryStream inflated = new MemoryStream();
-            using (DeflateStream deflate = new DeflateStream(source, CompressionMode.Decompress, true))
+            using (DeflateStream deflate = new DeflateStream(source, CompressionMode.Decompress))
             {
                 deflate.CopyTo(inflated);
             }
