@@ -26,8 +26,8 @@ namespace DD_arc
             // BaseDirectory is the folder holding this executable, so the installer only proceeds
             // when it sits beside the game executable. The string concatenation relies on
             // BaseDirectory ending with a separator.
-            FileInfo f = new FileInfo(AppDomain.CurrentDomain.BaseDirectory + "DDDA.exe");
-            if (!f.Exists)
+            FileInfo gameExe = new FileInfo(AppDomain.CurrentDomain.BaseDirectory + "DDDA.exe");
+            if (!gameExe.Exists)
             {
                 Console.WriteLine("게임이 설치된 폴더 (DDDA.exe가 존재하는 폴더)에 해당 패치를");
                 Console.WriteLine("같이 첨부된 dll파일과 붙여넣은 후 다시 실행해주세요.");
@@ -58,19 +58,19 @@ namespace DD_arc
             // Resource names are the assembly name plus a suffix, so renaming the assembly without
             // renaming the embedded resources makes GetManifestResourceStream return null and the
             // copies below throw.
-            Stream file = _thisExe.GetManifestResourceStream(_thisExe.GetName().Name + ".rom.zip");
-            Stream file2 = _thisExe.GetManifestResourceStream(_thisExe.GetName().Name + ".message.pck");
+            Stream romZip = _thisExe.GetManifestResourceStream(_thisExe.GetName().Name + ".rom.zip");
+            Stream messagePck = _thisExe.GetManifestResourceStream(_thisExe.GetName().Name + ".message.pck");
             // The message pack is written before any archive work, so it is replaced even if a
             // later step fails. FileMode.Create truncates an existing file but does not create
             // missing folders, so nativePC\rom\message must already exist.
             FileStream msg = new FileStream(AppDomain.CurrentDomain.BaseDirectory + "nativePC\\rom\\message\\message.pck", FileMode.Create, FileAccess.Write);
             msg.SetLength(0);
-            CopyStream(file2, msg);
+            CopyStream(messagePck, msg);
             msg.Close();
-            file2.Close();
+            messagePck.Close();
             // The zip resource is copied to a temporary file so that ZipArchive can open it from
             // disk.
-            var data = new BinaryReader(file);
+            var data = new BinaryReader(romZip);
             // GetTempFileName creates an empty file in the user's temp folder and returns its
             // path. The stream below opens it again with Create.
             var tmp = Path.GetTempFileName();
@@ -92,7 +92,7 @@ namespace DD_arc
                 sw.Close();
                 tmpFilestream.Close();
                 data.Close();
-                file.Close();
+                romZip.Close();
             }
             ZipArchive zip = new ZipArchive(new FileStream(tmp, FileMode.Open, FileAccess.Read));
             // The extracted tree under Korean_temp must follow the layout that line 124 builds.
@@ -107,14 +107,14 @@ namespace DD_arc
             Console.WriteLine("* 패치 도중에 오류가 발생하실 경우, 무결성 검사 후 재시도하세요.");
             // The embedded list holds one archive path per line, relative to nativePC\rom\.
             // Archives are processed in the order they appear there.
-            Stream file3 = _thisExe.GetManifestResourceStream(_thisExe.GetName().Name + ".filelist.txt");
-            TextReader fileread = new StreamReader(file3);
+            Stream filelist = _thisExe.GetManifestResourceStream(_thisExe.GetName().Name + ".filelist.txt");
+            TextReader fileread = new StreamReader(filelist);
             // Splitting on both '\n' and '\r' with RemoveEmptyEntries accepts LF and CRLF endings
             // and drops blank lines. Surrounding spaces are not trimmed, so a stray space becomes
             // part of the path.
             string[] list = fileread.ReadToEnd().Split(new[] { '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries);
             fileread.Close();
-            file3.Close();
+            filelist.Close();
             Console.WriteLine("3. ARC 파일 추출 및 적용 중…");
             Console.WriteLine("* 패치 도중에 오류가 발생하실 경우, 무결성 검사 후 재시도하세요.");
             ProgressBar progressbar = new ProgressBar();
@@ -134,12 +134,12 @@ namespace DD_arc
                 // (n-1)/n. With 4 archives it reports 0, 0.25, 0.5 and 0.75.
                 progressbar.Report((double)j / (double)list.Length);
 
-                FileStream dogmafile1 = new FileStream(AppDomain.CurrentDomain.BaseDirectory + "nativePC\\rom\\" + file_info, FileMode.Open, FileAccess.Read);
-                BinaryReader file1_r = new BinaryReader(dogmafile1);
+                FileStream arcFile = new FileStream(AppDomain.CurrentDomain.BaseDirectory + "nativePC\\rom\\" + file_info, FileMode.Open, FileAccess.Read);
+                BinaryReader arc_r = new BinaryReader(arcFile);
                 // Header layout: a 4-byte signature, a 2-byte version and a 2-byte entry count,
                 // all read little-endian by BinaryReader. The table entries follow directly after.
-                UInt32 arcstring = file1_r.ReadUInt32();
-                UInt16 version = file1_r.ReadUInt16();
+                UInt32 arcstring = arc_r.ReadUInt32();
+                UInt16 version = arc_r.ReadUInt16();
                 if (arcstring != 0x00435241 || version != 0x07)
                 {
                     Console.WriteLine("It's not a dogma's arc file");
@@ -149,7 +149,7 @@ namespace DD_arc
                     Console.ReadLine();
                     return;
                 }
-                UInt16 files = file1_r.ReadUInt16();
+                UInt16 files = arc_r.ReadUInt16();
                 // These two lists are parallel. Every pass of the loop below adds exactly one
                 // stream and one entry, so index i refers to the same entry in both, and the
                 // second loop depends on that.
@@ -163,13 +163,13 @@ namespace DD_arc
                 {
                     // The constructor reads one table entry from the current position. That is why
                     // the position is saved and restored around the data read.
-                    ARC entry = new ARC(file1_r);
+                    ARC entry = new ARC(arc_r);
                     arc_files.Add(entry);
                     
                     // The table position is saved here, because reading the entry data below moves
                     // the reader to entry.offset, which is measured from the start of the file.
-                    long p = file1_r.BaseStream.Position;
-                    file1_r.BaseStream.Position = entry.offset;
+                    long p = arc_r.BaseStream.Position;
+                    arc_r.BaseStream.Position = entry.offset;
                     if (i == 0)
                     {
                         first_file_offset = entry.offset;
@@ -208,7 +208,7 @@ namespace DD_arc
                             // file. The entry's zsize compressed bytes, starting at entry.offset,
                             // are copied to a temporary file first.
                             BinaryWriter gmdorg_w = new BinaryWriter(new FileStream(gmdorg_filename, FileMode.Create, FileAccess.Write));
-                            gmdorg_w.Write(file1_r.ReadBytes((int)entry.zsize));
+                            gmdorg_w.Write(arc_r.ReadBytes((int)entry.zsize));
                             gmdorg_w.Close();
                             FileStream gmdorg_r = new FileStream(gmdorg_filename, FileMode.Open, FileAccess.Read);
                             //decompress zlib
@@ -245,7 +245,7 @@ namespace DD_arc
                             // way as in the .gmd branch. Whatever this branch stores is compressed
                             // again at line 188, like every matched entry.
                             BinaryWriter org_w = new BinaryWriter(new FileStream(org_filename, FileMode.Create, FileAccess.Write));
-                            org_w.Write(file1_r.ReadBytes((int)entry.zsize));
+                            org_w.Write(arc_r.ReadBytes((int)entry.zsize));
                             org_w.Close();
                             //let's decompress it!
                             ZInputStream org_zlib = new ZInputStream(new FileStream(org_filename, FileMode.Open, FileAccess.Read));
@@ -259,27 +259,27 @@ namespace DD_arc
                     {
                         // Unmatched entries keep their exact original compressed bytes. Only their
                         // offset changes in the rewritten archive.
-                        arc_zlibs_new.Add(new MemoryStream(file1_r.ReadBytes((int)entry.zsize)));
+                        arc_zlibs_new.Add(new MemoryStream(arc_r.ReadBytes((int)entry.zsize)));
                     }
                     // Returning to the saved table position lets the next ARC construction read
                     // the following entry.
-                    file1_r.BaseStream.Position = p;
+                    arc_r.BaseStream.Position = p;
                 }
                 // The read handle has to be closed before the same path is opened for writing, or
                 // the open below fails.
-                file1_r.Close();
-                dogmafile1.Close();
+                arc_r.Close();
+                arcFile.Close();
                 // FileMode.Create truncates the archive at this point. From here on its contents
                 // exist only in the in-memory lists, so an exception before line 214 leaves the
                 // file partly written.
-                FileStream dogmafile2 = new FileStream(AppDomain.CurrentDomain.BaseDirectory + "nativePC\\rom\\" + file_info, FileMode.Create, FileAccess.Write);
-                BinaryWriter file2_w = new BinaryWriter(dogmafile2);
+                FileStream newArcFile = new FileStream(AppDomain.CurrentDomain.BaseDirectory + "nativePC\\rom\\" + file_info, FileMode.Create, FileAccess.Write);
+                BinaryWriter arc_w = new BinaryWriter(newArcFile);
                 // The header is written back unchanged. The table is then written entry by entry
                 // right after it, while the data goes to a separate cursor starting at
                 // first_file_offset.
-                file2_w.Write(arcstring);
-                file2_w.Write(version);
-                file2_w.Write(files);
+                arc_w.Write(arcstring);
+                arc_w.Write(version);
+                arc_w.Write(files);
                 //update offset
                 for (int i = 0; i < files; i++)
                 {
@@ -304,16 +304,16 @@ namespace DD_arc
                         // compressed file, and the offset where this entry's data will be placed.
                         // The read at line 197 starts from the compressed file's current position,
                         // so the file must still be at position 0 after this call.
-                        arc_files[i].WriteARC(file2_w, arc_zlibs_new[i], org_zlib_file, first_file_offset);
-                        long p = file2_w.BaseStream.Position;
+                        arc_files[i].WriteARC(arc_w, arc_zlibs_new[i], org_zlib_file, first_file_offset);
+                        long p = arc_w.BaseStream.Position;
                         // The writer jumps to the data cursor, writes the data, moves the cursor
                         // past it and returns to the table. Example: with the cursor at 32768,
                         // entries of 100 and 40 bytes land at 32768 and 32868, and the cursor ends
                         // at 32908.
-                        file2_w.BaseStream.Position = first_file_offset;
-                        file2_w.Write(org_zlib_r.ReadBytes((int)org_zlib_r.BaseStream.Length));
-                        first_file_offset = file2_w.BaseStream.Position;
-                        file2_w.BaseStream.Position = p;
+                        arc_w.BaseStream.Position = first_file_offset;
+                        arc_w.Write(org_zlib_r.ReadBytes((int)org_zlib_r.BaseStream.Length));
+                        first_file_offset = arc_w.BaseStream.Position;
+                        arc_w.BaseStream.Position = p;
                         // Closing the reader also closes the underlying file stream, which has to
                         // happen before File.Delete at the next line.
                         org_zlib_r.Close();
@@ -323,27 +323,27 @@ namespace DD_arc
                     {
                         // Only the offset is new here. The sizes come from the original table
                         // entry, because the stored bytes are unchanged.
-                        arc_files[i].WriteARC(file2_w, first_file_offset);
-                        long p = file2_w.BaseStream.Position;
-                        file2_w.BaseStream.Position = first_file_offset;
+                        arc_files[i].WriteARC(arc_w, first_file_offset);
+                        long p = arc_w.BaseStream.Position;
+                        arc_w.BaseStream.Position = first_file_offset;
                         // This stream has not been read yet, so it is at position 0 and the whole
                         // entry is copied.
                         BinaryReader org_zlib_r = (new BinaryReader(arc_zlibs_new[i]));
-                        file2_w.Write(org_zlib_r.ReadBytes((int)org_zlib_r.BaseStream.Length));
-                        first_file_offset = file2_w.BaseStream.Position;
-                        file2_w.BaseStream.Position = p;
+                        arc_w.Write(org_zlib_r.ReadBytes((int)org_zlib_r.BaseStream.Length));
+                        first_file_offset = arc_w.BaseStream.Position;
+                        arc_w.BaseStream.Position = p;
                     }
                 }
-                file2_w.Close();
-                dogmafile2.Close();
+                arc_w.Close();
+                newArcFile.Close();
 
             }
             progressbar.Dispose();
             Console.WriteLine("4. 임시로 생성한 파일을 삭제합니다…");
             // Files and subfolders are removed first because the parameterless
             // DirectoryInfo.Delete throws when the folder is not empty.
-            foreach (System.IO.FileInfo filea in inputDirInfo.GetFiles()) filea.Delete();
-            foreach (System.IO.DirectoryInfo subDirectory in inputDirInfo.GetDirectories()) subDirectory.Delete(true);
+            foreach (FileInfo file in inputDirInfo.GetFiles()) file.Delete();
+            foreach (DirectoryInfo subDirectory in inputDirInfo.GetDirectories()) subDirectory.Delete(true);
             inputDirInfo.Delete();
             // This path is relative to the working directory, not BaseDirectory like the other
             // paths.

@@ -22,7 +22,7 @@ namespace DD_gmdAs
             id_UInt = br.ReadUInt32();
 
 
-            long temp = br.BaseStream.Position;
+            long nextEntry = br.BaseStream.Position;
 
             br.BaseStream.Position = stringPos;
 
@@ -31,7 +31,7 @@ namespace DD_gmdAs
 
             stringPos = br.BaseStream.Position;
             // Restores the position so the next entry is read right after this 8-byte record.
-            br.BaseStream.Position = temp;
+            br.BaseStream.Position = nextEntry;
         }
 
         private string ReadToEnd_UTF8(BinaryReader br)
@@ -47,20 +47,20 @@ namespace DD_gmdAs
             }
             catch (EndOfStreamException) { }
 
-            byte[] tempbyte = byteList.ToArray();
+            byte[] bytes = byteList.ToArray();
 
             // Drops the terminating zero so it doesn't become a trailing '\0' char. If the stream
             // ended before a zero, all bytes read are kept.
-            if (tempbyte.Last() == 0)
+            if (bytes.Last() == 0)
             {
-                byte[] tempbyte2 = new byte[tempbyte.Length - 1];
-                for (int byteLength = 0; byteLength < tempbyte.Length - 1; byteLength++)
+                byte[] trimmed = new byte[bytes.Length - 1];
+                for (int i = 0; i < bytes.Length - 1; i++)
                 {
-                    tempbyte2[byteLength] = tempbyte[byteLength];
+                    trimmed[i] = bytes[i];
                 }
-                tempbyte = tempbyte2;
+                bytes = trimmed;
             }
-            char[] tempchar = Encoding.UTF8.GetChars(tempbyte);
+            char[] tempchar = Encoding.UTF8.GetChars(bytes);
 
             return new string(tempchar);
         }
