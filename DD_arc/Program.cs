@@ -52,8 +52,7 @@ namespace DD_arc
 
             Console.WriteLine("1. 한국어 번역 데이터 압축 해제 중…");
             Console.WriteLine("* 패치 도중에 오류가 발생하실 경우, 무결성 검사 후 재시도하세요.");
-            Assembly _thisExe;
-            _thisExe = System.Reflection.Assembly.GetExecutingAssembly();
+            Assembly _thisExe = Assembly.GetExecutingAssembly();
 
             // Resource names are the assembly name plus a suffix, so renaming the assembly without
             // renaming the embedded resources makes GetManifestResourceStream return null and the
@@ -132,7 +131,7 @@ namespace DD_arc
                 progressbar.nowFile = j;
                 // Progress is reported before the archive is processed, so the last report is
                 // (n-1)/n. With 4 archives it reports 0, 0.25, 0.5 and 0.75.
-                progressbar.Report((double)j / (double)list.Length);
+                progressbar.Report((double)j / list.Length);
 
                 FileStream arcFile = new FileStream(AppDomain.CurrentDomain.BaseDirectory + "nativePC\\rom\\" + file_info, FileMode.Open, FileAccess.Read);
                 BinaryReader arc_r = new BinaryReader(arcFile);
@@ -298,7 +297,7 @@ namespace DD_arc
                         // data before it is reopened on the next line.
                         org_zlib.Close();
                         FileStream org_zlib_file = new FileStream(org_filename, FileMode.Open, FileAccess.Read);
-                        BinaryReader org_zlib_r = (new BinaryReader(org_zlib_file));
+                        BinaryReader org_zlib_r = new BinaryReader(org_zlib_file);
                         // The table entry is written at the current table position. It receives
                         // the uncompressed data, whose stream the copy has left at its end, the
                         // compressed file, and the offset where this entry's data will be placed.
@@ -328,7 +327,7 @@ namespace DD_arc
                         arc_w.BaseStream.Position = first_file_offset;
                         // This stream has not been read yet, so it is at position 0 and the whole
                         // entry is copied.
-                        BinaryReader org_zlib_r = (new BinaryReader(arc_zlibs_new[i]));
+                        BinaryReader org_zlib_r = new BinaryReader(arc_zlibs_new[i]);
                         arc_w.Write(org_zlib_r.ReadBytes((int)org_zlib_r.BaseStream.Length));
                         first_file_offset = arc_w.BaseStream.Position;
                         arc_w.BaseStream.Position = p;
@@ -365,7 +364,7 @@ namespace DD_arc
         {
             byte[] buffer = new byte[1024];
             int len;
-            while ((len = input.Read(buffer, 0, 1024)) > 0)
+            while ((len = input.Read(buffer, 0, buffer.Length)) > 0)
             {
                 output.Write(buffer, 0, len);
             }

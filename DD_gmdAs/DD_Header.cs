@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Text;
 
 namespace DD_gmdAs
 {
@@ -55,7 +54,7 @@ namespace DD_gmdAs
             //WORD == 16bit(2byte)
             int FileName_size = br.ReadInt32();
 
-            char[] tempchar = Encoding.UTF8.GetChars(br.ReadBytes(FileName_size)); //파일이름
+            br.ReadBytes(FileName_size); //파일이름
             // The file name is padded to an even offset; e.g. a name ending at 37 skips one byte
             // to 38.
             while (br.BaseStream.Position % 2 != 0)

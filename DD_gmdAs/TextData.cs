@@ -60,9 +60,7 @@ namespace DD_gmdAs
                 }
                 bytes = trimmed;
             }
-            char[] tempchar = Encoding.UTF8.GetChars(bytes);
-
-            return new string(tempchar);
+            return Encoding.UTF8.GetString(bytes);
         }
 
     }
