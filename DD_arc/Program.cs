@@ -86,7 +86,7 @@ namespace DD_arc
             finally
             {
                 // All four streams are closed in the finally block, so the temporary file is
-                // complete and unlocked before line 70 opens it again for reading, even if the
+                // complete and unlocked before ZipArchive opens it again for reading, even if the
                 // copy throws.
                 sw.Close();
                 tmpFilestream.Close();
@@ -94,7 +94,7 @@ namespace DD_arc
                 romZip.Close();
             }
             ZipArchive zip = new ZipArchive(new FileStream(tmp, FileMode.Open, FileAccess.Read));
-            // The extracted tree under Korean_temp must follow the layout that line 124 builds.
+            // The extracted tree under Korean_temp must follow the layout of korean_file's path.
             // Step 4 deletes this folder again.
             zip.ExtractToDirectory(inputDir, true);
             zip.Dispose();
@@ -117,14 +117,14 @@ namespace DD_arc
             Console.WriteLine("3. ARC 파일 추출 및 적용 중…");
             Console.WriteLine("* 패치 도중에 오류가 발생하실 경우, 무결성 검사 후 재시도하세요.");
             ProgressBar progressbar = new ProgressBar();
-            // With an empty list the loop never runs, so the division at line 90 is never reached
+            // With an empty list the loop never runs, so the division in the loop is never reached
             // with a zero divisor.
             progressbar.totalFiles = list.Length;
             // A single instance is shared by every archive and every .gmd entry.
             GMD gmd = new GMD();
             for (int j = 0; j < list.Length; j++)
             {
-                // The same relative path is used to open the archive and, at line 124, to locate
+                // The same relative path is used to open the archive and, in korean_file, to locate
                 // that archive's folder of translated files.
                 String file_info = list[j];
 
@@ -213,7 +213,7 @@ namespace DD_arc
                             //decompress zlib
                             String gmddecompress_filename = Path.GetTempFileName();
                             // A ZOutputStream created without a compression level inflates
-                            // whatever is written to it. The one at line 188 receives a level and
+                            // whatever is written to it. The one that recompresses takes a level and
                             // deflates instead.
                             ZOutputStream gmddecompress_w = new ZOutputStream(new FileStream(gmddecompress_filename, FileMode.Create, FileAccess.Write));
                             CopyStream(gmdorg_r, gmddecompress_w);
@@ -242,7 +242,7 @@ namespace DD_arc
                             String org_filename = Path.GetTempFileName();
                             // The entry's compressed bytes are copied to a temporary file the same
                             // way as in the .gmd branch. Whatever this branch stores is compressed
-                            // again at line 188, like every matched entry.
+                            // again in the writing loop, like every matched entry.
                             BinaryWriter org_w = new BinaryWriter(new FileStream(org_filename, FileMode.Create, FileAccess.Write));
                             org_w.Write(arc_r.ReadBytes((int)entry.zsize));
                             org_w.Close();
@@ -269,7 +269,7 @@ namespace DD_arc
                 arc_r.Close();
                 arcFile.Close();
                 // FileMode.Create truncates the archive at this point. From here on its contents
-                // exist only in the in-memory lists, so an exception before line 214 leaves the
+                // exist only in the in-memory lists, so an exception before arc_w closes leaves the
                 // file partly written.
                 FileStream newArcFile = new FileStream(AppDomain.CurrentDomain.BaseDirectory + "nativePC\\rom\\" + file_info, FileMode.Create, FileAccess.Write);
                 BinaryWriter arc_w = new BinaryWriter(newArcFile);
@@ -283,8 +283,8 @@ namespace DD_arc
                 for (int i = 0; i < files; i++)
                 {
                     // Matched entries hold uncompressed bytes, so each one is compressed into a
-                    // temporary file before being written. This relies on the same test as line
-                    // 117 giving the same answer for the same index.
+                    // temporary file before being written. This relies on the same test as the
+                    // reading loop giving the same answer for the same index.
                     if (patchfiles.Contains(Path.GetFileNameWithoutExtension(arc_files[i].name)))
                     {
                         String org_filename = Path.GetTempFileName();
@@ -301,7 +301,7 @@ namespace DD_arc
                         // The table entry is written at the current table position. It receives
                         // the uncompressed data, whose stream the copy has left at its end, the
                         // compressed file, and the offset where this entry's data will be placed.
-                        // The read at line 197 starts from the compressed file's current position,
+                        // The read below starts from the compressed file's current position,
                         // so the file must still be at position 0 after this call.
                         arc_files[i].WriteARC(arc_w, arc_zlibs_new[i], org_zlib_file, first_file_offset);
                         long p = arc_w.BaseStream.Position;
